@@ -1,0 +1,188 @@
+using System;
+using Windows.ApplicationModel.Background;
+using Windows.Web.Http;
+using Newtonsoft.Json;
+using FuelLibrary;
+using System.Threading.Tasks;
+using System.Threading;
+using System.Linq;
+using Windows.Devices.Geolocation;
+using System.IO;
+using System.Xml.Serialization;
+using Windows.UI.Notifications;
+
+namespace BackgroundServices
+{
+    public sealed class ReminderTask : IBackgroundTask
+    {
+        public async void Run(IBackgroundTaskInstance taskInstance)
+        {
+
+            CancellationTokenSource cts1 = new CancellationTokenSource();
+            // Taken before the first await so the system keeps the task alive until Complete is
+            // called at the end.
+            var deferral = taskInstance.GetDeferral();
+
+
+            Geoposition position = await DatabaseHelper.GetPositionAsync();
+            DatabaseHelper.position = position;
+
+            string positionAdd = position.Coordinate.Latitude.ToString() + "," + position.Coordinate.Longitude.ToString();
+
+            string uri = "http://maps.googleapis.com/maps/api/geocode/json?latlng=" + positionAdd + "&sensor=true";
+
+            HttpClient pet = new HttpClient();
+
+            // Cancelling the task cancels this token, so a pending geocode request ends with
+            // TaskCanceledException, which is swallowed and leaves tweets as an empty RootObject.
+            taskInstance.Canceled += (sender, reason) => cts1.Cancel();
+            RootObject tweets = new RootObject();
+            try
+            {
+                HttpResponseMessage httpResponseMessage = await pet.GetAsync(new Uri(uri)).AsTask(cts1.Token);
+                string jsonResult = await httpResponseMessage.Content.ReadAsStringAsync().AsTask(cts1.Token);
+                tweets = JsonConvert.DeserializeObject<RootObject>(jsonResult);
+            }
+            catch (TaskCanceledException) { }
+
+            //The XML we want to download
+            var uriForPrices = "http://hproroute.hpcl.co.in/StateDistrictMap_4/fetchmshsdprice.jsp?param=T&statecode=GJ?1418105765";
+
+
+            HttpClient prices = new HttpClient();
+            CancellationTokenSource cts = new CancellationTokenSource();
+
+            //To handle cancel
+            taskInstance.Canceled += (sender, reason) => cts.Cancel();
+            string returnvalue = "";
+            try
+            {
+                HttpResponseMessage httpResponseMessage = await prices.GetAsync(new Uri(uriForPrices)).AsTask(cts.Token);
+                string jsonResult = await httpResponseMessage.Content.ReadAsStringAsync().AsTask(cts.Token);
+
+                returnvalue = jsonResult;
+
+
+                // Deserialize
+                XmlSerializer mySerializer = new XmlSerializer(typeof(markers));
+
+                markers p;
+                using (TextReader sr = new StringReader(returnvalue))
+                {
+                    p = (markers)mySerializer.Deserialize(sr);
+                    // Stored in shared state so that GetHpKey and GetNearestDistance below can
+                    // index into the downloaded markers.
+                    DatabaseHelper.hppetrolprices = p;
+                }
+                
+            }
+            catch (TaskCanceledException) { }
+
+
+            string toastTitle = "";
+            string toastContent = "";
+            int pos=0;
+            for (int i = 0; i < tweets.Results[0].AddressComponents.Length; i++)
+            {
+                if (tweets.Results[0].AddressComponents[i].ShortName == "IN" && tweets.Results[0].AddressComponents[i - 1].ShortName == "GJ")
+                {
+                    pos = i;
+                }
+            }
+            // pos stays 0 when no "IN" entry follows a "GJ" entry, so 0 doubles as "not found" and
+            // sends the run to the default town.
+            if (pos == 0) //If not in Gujarat, India take the default town
+            {
+                // The key indexes the marker array directly, so it must be below the number of
+                // downloaded markers.
+                int key = DatabaseHelper.GetHpKey();
+                markersMarker a1= DatabaseHelper.hppetrolprices.marker[key];
+
+                toastTitle = "HP Petrol Prices " + a1.townname;
+                toastContent = "Petrol : " + a1.ms + " Diesel : " + a1.hsd;
+
+            }
+            else
+            {
+                // Components are read back from the country entry, one step back for the state and
+                // two back for the city, which assumes that order in the geocoder's list.
+                Address add = new Address
+                {
+                    Country = tweets.Results[0].AddressComponents[pos].ShortName,
+                    State = tweets.Results[0].AddressComponents[pos - 1].ShortName,
+                    City = tweets.Results[0].AddressComponents[pos - 2].LongName,
+                };
+                markersMarker a1 = DatabaseHelper.GetNearestDistance();
+                toastTitle = a1.townname + " / " + add.City;
+                toastContent = "Petrol : " + a1.ms + " Diesel : " + a1.hsd;
+
+
+            }
+            
+            
+           // The toast is shown only when at least one string was set; both stay empty if neither
+           // branch assigns them.
+           if (toastContent != "" || toastTitle != "")
+           {
+                // ToastText02 has two text nodes: the first holds the title and the second the
+                // content.
+                var toastXml = ToastNotificationManager.GetTemplateContent(ToastTemplateType.ToastText02);
+                var toastNodeList = toastXml.GetElementsByTagName("text");
+                toastNodeList.ElementAt(0).AppendChild(toastXml.CreateTextNode(toastTitle));
+                toastNodeList.ElementAt(1).AppendChild(toastXml.CreateTextNode(toastContent));
+
+                var toast = new ToastNotification(toastXml);
+                var toastNotifier = ToastNotificationManager.CreateToastNotifier();
+                toastNotifier.Show(toast);
+           }
+
+
+            //Complete  your reminder job
+
+            deferral.Complete();
+
+        }
+
+        private static string TaskName = "TimerTask";
+
+        public static async void Register(uint time)
+        {
+            // Guards against registering a second task under the same name.
+            if (!IsTaskRegistered())
+            {
+                // Background access is requested before registering the task.
+                await BackgroundExecutionManager.RequestAccessAsync();
+
+                var builder = new BackgroundTaskBuilder();
+
+                builder.Name = TaskName;
+                builder.TaskEntryPoint = typeof(ReminderTask).FullName;
+                // The second argument makes the trigger one-shot, so the task fires once per
+                // registration and does not repeat on its own.
+                builder.SetTrigger(new TimeTrigger(time, true));
+
+                builder.Register();
+            }
+        }
+
+       public static void Unregister()
+       {
+            var task = BackgroundTaskRegistration.AllTasks.FirstOrDefault(kvp => kvp.Value.Name == TaskName);
+            // FirstOrDefault on the dictionary gives a default pair with a null Value when no task
+            // matches, hence the check on Value.
+            if (task.Value != null)
+                task.Value.Unregister(true);
+       }
+
+        public static bool IsTaskRegistered()
+        {
+            bool isTaskRegistered = false;
+
+            var task = BackgroundTaskRegistration.AllTasks.FirstOrDefault(kvp => kvp.Value.Name == TaskName);
+            if (task.Value != null)
+                isTaskRegistered = true;
+
+            return isTaskRegistered;
+        }
+    }
+}
