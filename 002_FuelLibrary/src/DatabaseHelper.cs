@@ -25,6 +25,7 @@ namespace FuelLibrary
         public static Address address = null;
         public static markers hppetrolprices = null;
         public static List<BharatPrices> bppetrolprices = null;
+        public static IEnumerable<string[]> shellpetrolprices = null;
 
         /// <summary>
         /// Fire-and-forget: callers can't await it. The result only shows up later in the static
@@ -165,6 +166,7 @@ namespace FuelLibrary
             IEnumerable<string[]> table_rows =
             table.Descendants("tr")
                 .Select(n => n.Elements("td").Select(e => e.InnerText).ToArray());
+            shellpetrolprices = table_rows;
         }
 
         public static double GetDistanceBetweenPoints(double lat1, double long1, double lat2, double long2)

@@ -1,0 +1,124 @@
+// Replacement for the four web sites that FuelLibrary and ReminderTask call and that cannot be reached here:
+// Google's geocoder, HP's price list, BP's price page with its spreadsheet, and Shell's pricing board. The code
+// reaches it through http_proxy, so its URLs stay as they are. Every answer is computed from the files in data/.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Xml.Linq;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.Logging;
+
+ReplacementSites.Start(args.Length > 0 ? args[0] : "http://127.0.0.1:5081").WaitForShutdown();
+
+public static class ReplacementSites
+{
+    public static WebApplication Start(string url)
+    {
+        var builder = WebApplication.CreateBuilder();
+        builder.Logging.ClearProviders();
+        var app = builder.Build();
+        app.Urls.Add(url);
+
+        // The place of the gazetteer nearest to the point: town, then state, then country.
+        app.MapGet("/maps/api/geocode/json", (string latlng) =>
+        {
+            double[] point = latlng.Split(',').Select(Number).ToArray();
+            string[] place = Table("places.csv").Skip(1)
+                .OrderBy(p => Math.Pow(Number(p[5]) - point[0], 2) + Math.Pow(Number(p[6]) - point[1], 2)).First();
+            var components = new[]
+            {
+                new { long_name = place[0], short_name = place[0] },
+                new { long_name = place[1], short_name = place[2] },
+                new { long_name = place[3], short_name = place[4] }
+            };
+            return Results.Json(new { results = new[] { new { address_components = components } } });
+        });
+
+        app.MapGet("/StateDistrictMap_4/fetchmshsdprice.jsp", () =>
+        {
+            string[][] towns = Table("hp.csv");
+            var markers = new XElement("markers", towns.Skip(1).Select(t => new XElement("marker", towns[0].Select((name, i) => new XAttribute(name, t[i])))));
+            return Results.Text(markers.ToString(), "text/xml");
+        });
+
+        app.MapGet("/YourCorner/PetroPrice.aspx", () =>
+            Results.Text("<html><body><a id=\"lnkExcelFile\" href=\"../Files/PetroPrices\">Price list</a></body></html>", "text/html"));
+
+        app.MapGet("/Files/PetroPrices.xlsx", () => Results.File(Workbook(Table("bp.csv")), "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet"));
+
+        app.MapGet("/products-services/on-the-road/fuels/fuel-pricing/pricing-board.html", () =>
+        {
+            string rows = string.Concat(Table("shell.csv").Select((row, i) => "<tr>" + string.Concat(row.Select(v => i == 0 ? "<th>" + v + "</th>" : "<td>" + v + "</td>")) + "</tr>"));
+            return Results.Text("<html><body><table id=\" grey_global_table outer auto_width_left non_striped\">" + rows + "</table></body></html>", "text/html");
+        });
+
+        app.Start();
+        return app;
+    }
+
+    private static string[][] Table(string file)
+    {
+        return File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "data", file)).Select(line => line.Split(',')).ToArray();
+    }
+
+    private static double Number(string value)
+    {
+        return double.Parse(value, CultureInfo.InvariantCulture);
+    }
+
+    /// <summary>
+    /// An .xlsx of one sheet holding the rows: numbers as values, text in the shared strings.
+    /// </summary>
+    private static byte[] Workbook(string[][] rows)
+    {
+        const string main = "http://schemas.openxmlformats.org/spreadsheetml/2006/main";
+        const string relationships = "http://schemas.openxmlformats.org/officeDocument/2006/relationships";
+        const string type = "http://schemas.openxmlformats.org/officeDocument/2006/relationships/";
+        var strings = new List<string>();
+        var sheet = rows.Select((row, r) => "<row r=\"" + (r + 1) + "\">" + string.Concat(row.Select((value, c) =>
+        {
+            string reference = (char)('A' + c) + (r + 1).ToString();
+            if (double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out _))
+            {
+                return "<c r=\"" + reference + "\"><v>" + value + "</v></c>";
+            }
+            strings.Add(value);
+            return "<c r=\"" + reference + "\" t=\"s\"><v>" + (strings.Count - 1) + "</v></c>";
+        })) + "</row>").ToList();
+
+        var parts = new Dictionary<string, string>
+        {
+            ["[Content_Types].xml"] = "<Types xmlns=\"http://schemas.openxmlformats.org/package/2006/content-types\">"
+                + "<Default Extension=\"rels\" ContentType=\"application/vnd.openxmlformats-package.relationships+xml\"/>"
+                + "<Default Extension=\"xml\" ContentType=\"application/xml\"/>"
+                + "<Override PartName=\"/xl/workbook.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.sheet.main+xml\"/>"
+                + "<Override PartName=\"/xl/worksheets/sheet1.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.worksheet+xml\"/>"
+                + "<Override PartName=\"/xl/sharedStrings.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.sharedStrings+xml\"/></Types>",
+            ["_rels/.rels"] = "<Relationships xmlns=\"http://schemas.openxmlformats.org/package/2006/relationships\">"
+                + "<Relationship Id=\"rId1\" Type=\"" + type + "officeDocument\" Target=\"xl/workbook.xml\"/></Relationships>",
+            ["xl/workbook.xml"] = "<workbook xmlns=\"" + main + "\" xmlns:r=\"" + relationships + "\"><sheets><sheet name=\"Prices\" sheetId=\"1\" r:id=\"rId1\"/></sheets></workbook>",
+            ["xl/_rels/workbook.xml.rels"] = "<Relationships xmlns=\"http://schemas.openxmlformats.org/package/2006/relationships\">"
+                + "<Relationship Id=\"rId1\" Type=\"" + type + "worksheet\" Target=\"worksheets/sheet1.xml\"/>"
+                + "<Relationship Id=\"rId2\" Type=\"" + type + "sharedStrings\" Target=\"sharedStrings.xml\"/></Relationships>",
+            ["xl/worksheets/sheet1.xml"] = "<worksheet xmlns=\"" + main + "\"><sheetData>" + string.Concat(sheet) + "</sheetData></worksheet>",
+            ["xl/sharedStrings.xml"] = "<sst xmlns=\"" + main + "\">" + string.Concat(strings.Select(s => "<si><t>" + new XText(s) + "</t></si>")) + "</sst>"
+        };
+        var file = new MemoryStream();
+        using (var zip = new ZipArchive(file, ZipArchiveMode.Create))
+        {
+            foreach (var part in parts)
+            {
+                using (var writer = new StreamWriter(zip.CreateEntry(part.Key).Open()))
+                {
+                    writer.Write(part.Value);
+                }
+            }
+        }
+        return file.ToArray();
+    }
+}
