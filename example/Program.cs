@@ -2,7 +2,6 @@
 // unregister), then calls the library as the app does. Started by example/run, which starts the replacement web
 // sites and sets http_proxy and GEOPOSITION.
 using System;
-using System.Linq;
 using System.Threading.Tasks;
 using BackgroundServices;
 using FuelLibrary;
