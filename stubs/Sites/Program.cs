@@ -2,12 +2,11 @@
 // Google's geocoder, HP's price list, BP's price page with its spreadsheet, and Shell's pricing board. The code
 // reaches it through http_proxy, so its URLs stay as they are. Every answer is computed from the files in data/.
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Xml.Linq;
+using ClosedXML.Excel;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Hosting;
@@ -72,53 +71,17 @@ public static class ReplacementSites
     }
 
     /// <summary>
-    /// An .xlsx of one sheet holding the rows: numbers as values, text in the shared strings.
+    /// An .xlsx of one sheet holding the rows, written by ClosedXML: numbers as values, text in the shared strings.
     /// </summary>
     private static byte[] Workbook(string[][] rows)
     {
-        const string main = "http://schemas.openxmlformats.org/spreadsheetml/2006/main";
-        const string relationships = "http://schemas.openxmlformats.org/officeDocument/2006/relationships";
-        const string type = "http://schemas.openxmlformats.org/officeDocument/2006/relationships/";
-        var strings = new List<string>();
-        var sheet = rows.Select((row, r) => "<row r=\"" + (r + 1) + "\">" + string.Concat(row.Select((value, c) =>
+        using (var workbook = new XLWorkbook())
         {
-            string reference = (char)('A' + c) + (r + 1).ToString();
-            if (double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out _))
-            {
-                return "<c r=\"" + reference + "\"><v>" + value + "</v></c>";
-            }
-            strings.Add(value);
-            return "<c r=\"" + reference + "\" t=\"s\"><v>" + (strings.Count - 1) + "</v></c>";
-        })) + "</row>").ToList();
-
-        var parts = new Dictionary<string, string>
-        {
-            ["[Content_Types].xml"] = "<Types xmlns=\"http://schemas.openxmlformats.org/package/2006/content-types\">"
-                + "<Default Extension=\"rels\" ContentType=\"application/vnd.openxmlformats-package.relationships+xml\"/>"
-                + "<Default Extension=\"xml\" ContentType=\"application/xml\"/>"
-                + "<Override PartName=\"/xl/workbook.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.sheet.main+xml\"/>"
-                + "<Override PartName=\"/xl/worksheets/sheet1.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.worksheet+xml\"/>"
-                + "<Override PartName=\"/xl/sharedStrings.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.sharedStrings+xml\"/></Types>",
-            ["_rels/.rels"] = "<Relationships xmlns=\"http://schemas.openxmlformats.org/package/2006/relationships\">"
-                + "<Relationship Id=\"rId1\" Type=\"" + type + "officeDocument\" Target=\"xl/workbook.xml\"/></Relationships>",
-            ["xl/workbook.xml"] = "<workbook xmlns=\"" + main + "\" xmlns:r=\"" + relationships + "\"><sheets><sheet name=\"Prices\" sheetId=\"1\" r:id=\"rId1\"/></sheets></workbook>",
-            ["xl/_rels/workbook.xml.rels"] = "<Relationships xmlns=\"http://schemas.openxmlformats.org/package/2006/relationships\">"
-                + "<Relationship Id=\"rId1\" Type=\"" + type + "worksheet\" Target=\"worksheets/sheet1.xml\"/>"
-                + "<Relationship Id=\"rId2\" Type=\"" + type + "sharedStrings\" Target=\"sharedStrings.xml\"/></Relationships>",
-            ["xl/worksheets/sheet1.xml"] = "<worksheet xmlns=\"" + main + "\"><sheetData>" + string.Concat(sheet) + "</sheetData></worksheet>",
-            ["xl/sharedStrings.xml"] = "<sst xmlns=\"" + main + "\">" + string.Concat(strings.Select(s => "<si><t>" + new XText(s) + "</t></si>")) + "</sst>"
-        };
-        var file = new MemoryStream();
-        using (var zip = new ZipArchive(file, ZipArchiveMode.Create))
-        {
-            foreach (var part in parts)
-            {
-                using (var writer = new StreamWriter(zip.CreateEntry(part.Key).Open()))
-                {
-                    writer.Write(part.Value);
-                }
-            }
+            workbook.AddWorksheet("Prices").Cell(1, 1).InsertData(rows.Select(row => row.Select(value =>
+                double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out double number) ? (object)number : value)));
+            var file = new MemoryStream();
+            workbook.SaveAs(file);
+            return file.ToArray();
         }
-        return file.ToArray();
     }
 }
