@@ -1,6 +1,9 @@
 using System;
+using System.IO;
 using System.Threading.Tasks;
+using BackgroundServices;
 using FuelLibrary;
+using Windows.ApplicationModel.Background;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -23,6 +26,31 @@ namespace Tests
             DatabaseHelper.GetPosition();
             await Task.Delay(200);
             Assert.Null(DatabaseHelper.position);
+        }
+
+        [Fact]
+        public async Task ReminderAndPricesEndQuietlyWithoutAPositionOrTheSites()
+        {
+            // The replacement sites run only while SiteTests runs, so nothing answers on their address here.
+            Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:5082");
+            var output = new StringWriter();
+            Console.SetOut(output);
+            foreach (string position in new[] { null, "22.56,72.93" })
+            {
+                Environment.SetEnvironmentVariable("GEOPOSITION", position);
+                var instance = new BackgroundTaskInstance();
+                new ReminderTask().Run(instance);
+                await instance.Completed.WaitAsync(TimeSpan.FromSeconds(20));
+            }
+            Assert.Equal("", output.ToString());
+
+            DatabaseHelper.bppetrolprices = null;
+            DatabaseHelper.shellpetrolprices = null;
+            DatabaseHelper.GetBpPetrolPrices();
+            DatabaseHelper.GetShellPetrolPrices();
+            await Task.Delay(1000);
+            Assert.Null(DatabaseHelper.bppetrolprices);
+            Assert.Null(DatabaseHelper.shellpetrolprices);
         }
 
         [Fact]

@@ -87,6 +87,7 @@ namespace Tests
         [Theory]
         [InlineData("22.56,72.93", "Toast: Vadodara / Anand", "Toast: Petrol : 94.32 Diesel : 89.99")]
         [InlineData("19.1,72.9", "Toast: HP Petrol Prices Ahmedabad", "Toast: Petrol : 94.49 Diesel : 90.17")]
+        [InlineData("-20,80", "Toast: HP Petrol Prices Ahmedabad", "Toast: Petrol : 94.49 Diesel : 90.17")]
         public async Task ReminderShowsTheNearestTownInGujaratElseAhmedabad(string position, string title, string content)
         {
             Environment.SetEnvironmentVariable("GEOPOSITION", position);

@@ -24,17 +24,28 @@ namespace BackgroundServices
             var deferral = taskInstance.GetDeferral();
 
 
-            Geoposition position = await DatabaseHelper.GetPositionAsync();
+            Geoposition position;
+            try
+            {
+                position = await DatabaseHelper.GetPositionAsync();
+            }
+            catch (Exception)
+            {
+                // Location is off or gave no fix in time: there is nothing to look up.
+                deferral.Complete();
+                return;
+            }
             DatabaseHelper.position = position;
 
             string positionAdd = position.Coordinate.Latitude.ToString() + "," + position.Coordinate.Longitude.ToString();
 
             string uri = "http://maps.googleapis.com/maps/api/geocode/json?latlng=" + positionAdd + "&sensor=true";
 
-            HttpClient pet = new HttpClient();
+            using HttpClient pet = new HttpClient();
 
             // Cancelling the task cancels this token, so a pending geocode request ends with
-            // TaskCanceledException, which is swallowed and leaves tweets as an empty RootObject.
+            // TaskCanceledException. That and a failed request are swallowed and leave tweets as an
+            // empty RootObject, which sends the run to the default town.
             taskInstance.Canceled += (sender, reason) => cts1.Cancel();
             RootObject tweets = new RootObject();
             try
@@ -43,13 +54,13 @@ namespace BackgroundServices
                 string jsonResult = await httpResponseMessage.Content.ReadAsStringAsync().AsTask(cts1.Token);
                 tweets = JsonConvert.DeserializeObject<RootObject>(jsonResult);
             }
-            catch (TaskCanceledException) { }
+            catch (Exception) { }
 
             //The XML we want to download
             var uriForPrices = "http://hproroute.hpcl.co.in/StateDistrictMap_4/fetchmshsdprice.jsp?param=T&statecode=GJ?1418105765";
 
 
-            HttpClient prices = new HttpClient();
+            using HttpClient prices = new HttpClient();
             CancellationTokenSource cts = new CancellationTokenSource();
 
             //To handle cancel
@@ -76,21 +87,26 @@ namespace BackgroundServices
                 }
                 
             }
-            catch (TaskCanceledException) { }
+            catch (Exception)
+            {
+                // Cancelled or failed: there are no prices to show.
+                deferral.Complete();
+                return;
+            }
 
 
             string toastTitle = "";
             string toastContent = "";
             int pos=0;
-            for (int i = 0; i < tweets.Results[0].AddressComponents.Length; i++)
+            for (int i = 0; i < (tweets.Results?.FirstOrDefault()?.AddressComponents.Length ?? 0); i++)
             {
                 if (tweets.Results[0].AddressComponents[i].ShortName == "IN" && tweets.Results[0].AddressComponents[i - 1].ShortName == "GJ")
                 {
                     pos = i;
                 }
             }
-            // pos stays 0 when no "IN" entry follows a "GJ" entry, so 0 doubles as "not found" and
-            // sends the run to the default town.
+            // pos stays 0 when there is no result or no "IN" entry follows a "GJ" entry, so 0 doubles
+            // as "not found" and sends the run to the default town.
             if (pos == 0) //If not in Gujarat, India take the default town
             {
                 // The key indexes the marker array directly, so it must be below the number of

@@ -66,7 +66,7 @@ namespace FuelLibrary
                 {
                     string res = position.Coordinate.Latitude.ToString() + "," + position.Coordinate.Longitude.ToString();
                     string Url = "http://maps.googleapis.com/maps/api/geocode/json?latlng=" + res + "&sensor=true";
-                    Windows.Web.Http.HttpClient httpClient = new Windows.Web.Http.HttpClient();
+                    using Windows.Web.Http.HttpClient httpClient = new Windows.Web.Http.HttpClient();
                     var Response = await httpClient.GetAsync(new Uri(Url));
                     string result = await Response.Content.ReadAsStringAsync();
                     var g_Root = JsonConvert.DeserializeObject<RootObject>(result);
@@ -107,13 +107,13 @@ namespace FuelLibrary
             try
             {
                 string uriStr = "http://hproroute.hpcl.co.in/StateDistrictMap_4/fetchmshsdprice.jsp?param=T&statecode=GJ?1418105765";
-                System.Net.Http.HttpClient httpClient = new System.Net.Http.HttpClient();
+                using System.Net.Http.HttpClient httpClient = new System.Net.Http.HttpClient();
                 httpClient.DefaultRequestHeaders.TryAddWithoutValidation("Accept", "text/html,application/xhtml+xml,application/xml");
-                var response = await httpClient.GetAsync(new Uri(uriStr));
+                using var response = await httpClient.GetAsync(new Uri(uriStr));
                 var stream = await response.Content.ReadAsStreamAsync();
 
                 XmlSerializer ser = new XmlSerializer(typeof(markers));
-                StreamReader reader = new StreamReader(stream);
+                using StreamReader reader = new StreamReader(stream);
 
                 object obj = ser.Deserialize(reader);
                 hppetrolprices = (markers)obj;
@@ -122,51 +122,59 @@ namespace FuelLibrary
         }
 
         /// <summary>
-        /// Fire-and-forget with no catch. bppetrolprices is set only after the spreadsheet has been
-        /// read.
+        /// Fire-and-forget. bppetrolprices is set only after the spreadsheet has been read. Any
+        /// failure is swallowed.
         /// </summary>
         public static async void GetBpPetrolPrices()
         {
-            string url = "http://www.bharatpetroleum.in/YourCorner/PetroPrice.aspx?id=5";
-            var doc = new HtmlDocument();
-            using (Windows.Web.Http.HttpClient client = new Windows.Web.Http.HttpClient())
+            try
             {
-                string content = await client.GetStringAsync(new Uri(url, UriKind.Absolute));
-                doc.LoadHtml(content);
-            }
-            string link = doc.GetElementbyId("lnkExcelFile").Attributes["href"].Value;
-            // The relative link is made absolute by replacing ".." with the site root.
-            string downLoadLink = link.Replace("..", "http://www.bharatpetroleum.in");
-            // Links without the extension get ".xlsx" appended so a spreadsheet file is requested.
-            if (!downLoadLink.Contains("xlsx"))
-            {
-                downLoadLink = downLoadLink + ".xlsx";
-            }
+                string url = "http://www.bharatpetroleum.in/YourCorner/PetroPrice.aspx?id=5";
+                var doc = new HtmlDocument();
+                using (Windows.Web.Http.HttpClient client = new Windows.Web.Http.HttpClient())
+                {
+                    string content = await client.GetStringAsync(new Uri(url, UriKind.Absolute));
+                    doc.LoadHtml(content);
+                }
+                string link = doc.GetElementbyId("lnkExcelFile").Attributes["href"].Value;
+                // The relative link is made absolute by replacing ".." with the site root.
+                string downLoadLink = link.Replace("..", "http://www.bharatpetroleum.in");
+                // Links without the extension get ".xlsx" appended so a spreadsheet file is requested.
+                if (!downLoadLink.Contains("xlsx"))
+                {
+                    downLoadLink = downLoadLink + ".xlsx";
+                }
 
-            Uri uri = new Uri(downLoadLink);
-            var request = WebRequest.Create(uri);
-            var response = await request.GetResponseAsync();
-            var stream = response.GetResponseStream();
-            ExcelReader read = new ExcelReader();
-            List<BharatPrices> data = read.StartReadFile(stream);
-            bppetrolprices = data;
+                Uri uri = new Uri(downLoadLink);
+                var request = WebRequest.Create(uri);
+                using var response = await request.GetResponseAsync();
+                using var stream = response.GetResponseStream();
+                ExcelReader read = new ExcelReader();
+                List<BharatPrices> data = read.StartReadFile(stream);
+                bppetrolprices = data;
+            }
+            catch { }
         }
 
         public static async void GetShellPetrolPrices()
         {
-            string url = "http://www.shell.in/products-services/on-the-road/fuels/fuel-pricing/pricing-board.html";
-            var doc = new HtmlDocument();
-            using (Windows.Web.Http.HttpClient client = new Windows.Web.Http.HttpClient())
+            try
             {
-                string content = await client.GetStringAsync(new Uri(url, UriKind.Absolute));
-                doc.LoadHtml(content);
-            }
-            var table = doc.GetElementbyId(" grey_global_table outer auto_width_left non_striped");
+                string url = "http://www.shell.in/products-services/on-the-road/fuels/fuel-pricing/pricing-board.html";
+                var doc = new HtmlDocument();
+                using (Windows.Web.Http.HttpClient client = new Windows.Web.Http.HttpClient())
+                {
+                    string content = await client.GetStringAsync(new Uri(url, UriKind.Absolute));
+                    doc.LoadHtml(content);
+                }
+                var table = doc.GetElementbyId(" grey_global_table outer auto_width_left non_striped");
 
-            IEnumerable<string[]> table_rows =
-            table.Descendants("tr")
-                .Select(n => n.Elements("td").Select(e => e.InnerText).ToArray());
-            shellpetrolprices = table_rows;
+                IEnumerable<string[]> table_rows =
+                table.Descendants("tr")
+                    .Select(n => n.Elements("td").Select(e => e.InnerText).ToArray());
+                shellpetrolprices = table_rows;
+            }
+            catch { }
         }
 
         public static double GetDistanceBetweenPoints(double lat1, double long1, double lat2, double long2)
@@ -182,7 +190,7 @@ namespace FuelLibrary
             double c = 2 * Math.Atan2(Math.Sqrt(a), Math.Sqrt(1 - a));            
             double rad = 6378135;
             double b = 6356750;
-            double d = Math.Pow((rad * b * Math.Cos(lat1 / 180 * Math.PI)), 2);
+            double d = Math.Pow((rad * b), 2);
             double e = Math.Pow(rad * Math.Cos(lat1 / 180 * Math.PI), 2) + Math.Pow(b * Math.Sin(lat1 / 180 * Math.PI), 2);
             
 

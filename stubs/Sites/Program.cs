@@ -23,12 +23,17 @@ public static class ReplacementSites
         var app = builder.Build();
         app.Urls.Add(url);
 
-        // The place of the gazetteer nearest to the point: town, then state, then country.
+        // The place of the gazetteer nearest to the point: town, then state, then country. With no place within five
+        // degrees, as far out at sea, there are no results.
         app.MapGet("/maps/api/geocode/json", (string latlng) =>
         {
             double[] point = latlng.Split(',').Select(Number).ToArray();
-            string[] place = Table("places.csv").Skip(1)
-                .OrderBy(p => Math.Pow(Number(p[5]) - point[0], 2) + Math.Pow(Number(p[6]) - point[1], 2)).First();
+            Func<string[], double> distance = p => Math.Pow(Number(p[5]) - point[0], 2) + Math.Pow(Number(p[6]) - point[1], 2);
+            string[] place = Table("places.csv").Skip(1).OrderBy(distance).First();
+            if (distance(place) > 25)
+            {
+                return Results.Json(new { results = new object[0] });
+            }
             var components = new[]
             {
                 new { long_name = place[0], short_name = place[0] },
