@@ -32,7 +32,7 @@ namespace Tests
         public async Task ReminderAndPricesEndQuietlyWithoutAPositionOrTheSites()
         {
             // The replacement sites run only while SiteTests runs, so nothing answers on their address here.
-            Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:5082");
+            Environment.SetEnvironmentVariable("http_proxy", SitesFixture.Url);
             var output = new StringWriter();
             Console.SetOut(output);
             foreach (string position in new[] { null, "22.56,72.93" })

@@ -15,7 +15,7 @@ namespace Tests
     /// </summary>
     public sealed class SitesFixture : IDisposable
     {
-        private const string Url = "http://127.0.0.1:5082";
+        internal const string Url = "http://127.0.0.1:5082";
         private readonly WebApplication sites = ReplacementSites.Start(Url);
 
         public SitesFixture()
