@@ -65,25 +65,20 @@ namespace BackgroundServices
 
             //To handle cancel
             taskInstance.Canceled += (sender, reason) => cts.Cancel();
-            string returnvalue = "";
             try
             {
                 HttpResponseMessage httpResponseMessage = await prices.GetAsync(new Uri(uriForPrices)).AsTask(cts.Token);
                 string jsonResult = await httpResponseMessage.Content.ReadAsStringAsync().AsTask(cts.Token);
 
-                returnvalue = jsonResult;
-
 
                 // Deserialize
                 XmlSerializer mySerializer = new XmlSerializer(typeof(markers));
 
-                markers p;
-                using (TextReader sr = new StringReader(returnvalue))
+                using (TextReader sr = new StringReader(jsonResult))
                 {
-                    p = (markers)mySerializer.Deserialize(sr);
                     // Stored in shared state so that GetHpKey and GetNearestDistance below can
                     // index into the downloaded markers.
-                    DatabaseHelper.hppetrolprices = p;
+                    DatabaseHelper.hppetrolprices = (markers)mySerializer.Deserialize(sr);
                 }
                 
             }

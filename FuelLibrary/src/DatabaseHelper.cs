@@ -38,8 +38,7 @@ namespace FuelLibrary
             try
             {
                 // Accepts a cached fix up to one minute old and waits at most seven seconds.
-                Geoposition pos = await locator.GetGeopositionAsync(maximumAge: TimeSpan.FromMinutes(1), timeout: TimeSpan.FromSeconds(7));                    
-                position = pos;
+                position = await locator.GetGeopositionAsync(maximumAge: TimeSpan.FromMinutes(1), timeout: TimeSpan.FromSeconds(7));
             }
             catch { }
         }
@@ -51,8 +50,7 @@ namespace FuelLibrary
         {
             Geolocator locator = new Geolocator();
             locator.DesiredAccuracyInMeters = 1000;
-            Geoposition pos = await locator.GetGeopositionAsync(maximumAge: TimeSpan.FromMinutes(1), timeout: TimeSpan.FromSeconds(7));
-            return pos;
+            return await locator.GetGeopositionAsync(maximumAge: TimeSpan.FromMinutes(1), timeout: TimeSpan.FromSeconds(7));
         }
 
         public static async Task<Address> GetLocation()
@@ -115,8 +113,7 @@ namespace FuelLibrary
                 XmlSerializer ser = new XmlSerializer(typeof(markers));
                 using StreamReader reader = new StreamReader(stream);
 
-                object obj = ser.Deserialize(reader);
-                hppetrolprices = (markers)obj;
+                hppetrolprices = (markers)ser.Deserialize(reader);
             }
             catch { }
         }
@@ -150,8 +147,7 @@ namespace FuelLibrary
                 using var response = await request.GetResponseAsync();
                 using var stream = response.GetResponseStream();
                 ExcelReader read = new ExcelReader();
-                List<BharatPrices> data = read.StartReadFile(stream);
-                bppetrolprices = data;
+                bppetrolprices = read.StartReadFile(stream);
             }
             catch { }
         }
@@ -169,17 +165,15 @@ namespace FuelLibrary
                 }
                 var table = doc.GetElementbyId(" grey_global_table outer auto_width_left non_striped");
 
-                IEnumerable<string[]> table_rows =
+                shellpetrolprices =
                 table.Descendants("tr")
                     .Select(n => n.Elements("td").Select(e => e.InnerText).ToArray());
-                shellpetrolprices = table_rows;
             }
             catch { }
         }
 
         public static double GetDistanceBetweenPoints(double lat1, double long1, double lat2, double long2)
         {
-            double distance = 0;
             double dLat = (lat2 - lat1) / 180 * Math.PI;
             double dLong = (long2 - long1) / 180 * Math.PI;
             // Haversine term for the central angle between the two points. Degrees are converted
@@ -197,8 +191,7 @@ namespace FuelLibrary
             // f equals rad*b/sqrt((rad*cosφ)^2+(b*sinφ)^2). At the equator (φ=0) this is b, so
             // 6356750 m per radian of central angle.
             double f = Math.Sqrt(d / e);
-            distance = f * c;
-            return distance;
+            return f * c;
         }
 
         /// <summary>
@@ -268,7 +261,7 @@ namespace FuelLibrary
             if (!localSettings.Containers.ContainsKey("SettingsContainer"))
             {
                 // Create it
-                var con = localSettings.CreateContainer("SettingsContainer",
+                localSettings.CreateContainer("SettingsContainer",
                             Windows.Storage.ApplicationDataCreateDisposition.Always);
 
                 // Write data
