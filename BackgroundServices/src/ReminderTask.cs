@@ -18,7 +18,7 @@ namespace BackgroundServices
         public async void Run(IBackgroundTaskInstance taskInstance)
         {
 
-            CancellationTokenSource cts1 = new CancellationTokenSource();
+            CancellationTokenSource geocodeCancellation = new CancellationTokenSource();
             // Taken before the first await so the system keeps the task alive until Complete is
             // called at the end.
             var deferral = taskInstance.GetDeferral();
@@ -37,22 +37,22 @@ namespace BackgroundServices
             }
             DatabaseHelper.position = position;
 
-            string positionAdd = position.Coordinate.Latitude.ToString() + "," + position.Coordinate.Longitude.ToString();
+            string latLng = position.Coordinate.Latitude.ToString() + "," + position.Coordinate.Longitude.ToString();
 
-            string uri = "http://maps.googleapis.com/maps/api/geocode/json?latlng=" + positionAdd + "&sensor=true";
+            string uri = "http://maps.googleapis.com/maps/api/geocode/json?latlng=" + latLng + "&sensor=true";
 
-            using HttpClient pet = new HttpClient();
+            using HttpClient geocodeClient = new HttpClient();
 
             // Cancelling the task cancels this token, so a pending geocode request ends with
-            // TaskCanceledException. That and a failed request are swallowed and leave tweets as an
-            // empty RootObject, which sends the run to the default town.
-            taskInstance.Canceled += (sender, reason) => cts1.Cancel();
-            RootObject tweets = new RootObject();
+            // TaskCanceledException. That and a failed request are swallowed and leave
+            // geocodeResult as an empty RootObject, which sends the run to the default town.
+            taskInstance.Canceled += (sender, reason) => geocodeCancellation.Cancel();
+            RootObject geocodeResult = new RootObject();
             try
             {
-                HttpResponseMessage httpResponseMessage = await pet.GetAsync(new Uri(uri)).AsTask(cts1.Token);
-                string jsonResult = await httpResponseMessage.Content.ReadAsStringAsync().AsTask(cts1.Token);
-                tweets = JsonConvert.DeserializeObject<RootObject>(jsonResult);
+                HttpResponseMessage httpResponseMessage = await geocodeClient.GetAsync(new Uri(uri)).AsTask(geocodeCancellation.Token);
+                string jsonResult = await httpResponseMessage.Content.ReadAsStringAsync().AsTask(geocodeCancellation.Token);
+                geocodeResult = JsonConvert.DeserializeObject<RootObject>(jsonResult);
             }
             catch (Exception) { }
 
@@ -60,25 +60,25 @@ namespace BackgroundServices
             var uriForPrices = "http://hproroute.hpcl.co.in/StateDistrictMap_4/fetchmshsdprice.jsp?param=T&statecode=GJ?1418105765";
 
 
-            using HttpClient prices = new HttpClient();
-            CancellationTokenSource cts = new CancellationTokenSource();
+            using HttpClient pricesClient = new HttpClient();
+            CancellationTokenSource pricesCancellation = new CancellationTokenSource();
 
             //To handle cancel
-            taskInstance.Canceled += (sender, reason) => cts.Cancel();
+            taskInstance.Canceled += (sender, reason) => pricesCancellation.Cancel();
             try
             {
-                HttpResponseMessage httpResponseMessage = await prices.GetAsync(new Uri(uriForPrices)).AsTask(cts.Token);
-                string jsonResult = await httpResponseMessage.Content.ReadAsStringAsync().AsTask(cts.Token);
+                HttpResponseMessage httpResponseMessage = await pricesClient.GetAsync(new Uri(uriForPrices)).AsTask(pricesCancellation.Token);
+                string pricesXml = await httpResponseMessage.Content.ReadAsStringAsync().AsTask(pricesCancellation.Token);
 
 
                 // Deserialize
-                XmlSerializer mySerializer = new XmlSerializer(typeof(markers));
+                XmlSerializer serializer = new XmlSerializer(typeof(markers));
 
-                using (TextReader sr = new StringReader(jsonResult))
+                using (TextReader sr = new StringReader(pricesXml))
                 {
                     // Stored in shared state so that GetHpKey and GetNearestDistance below can
                     // index into the downloaded markers.
-                    DatabaseHelper.hppetrolprices = (markers)mySerializer.Deserialize(sr);
+                    DatabaseHelper.hppetrolprices = (markers)serializer.Deserialize(sr);
                 }
                 
             }
@@ -93,9 +93,9 @@ namespace BackgroundServices
             string toastTitle = "";
             string toastContent = "";
             int pos=0;
-            for (int i = 0; i < (tweets.Results?.FirstOrDefault()?.AddressComponents.Length ?? 0); i++)
+            for (int i = 0; i < (geocodeResult.Results?.FirstOrDefault()?.AddressComponents.Length ?? 0); i++)
             {
-                if (tweets.Results[0].AddressComponents[i].ShortName == "IN" && tweets.Results[0].AddressComponents[i - 1].ShortName == "GJ")
+                if (geocodeResult.Results[0].AddressComponents[i].ShortName == "IN" && geocodeResult.Results[0].AddressComponents[i - 1].ShortName == "GJ")
                 {
                     pos = i;
                 }
@@ -107,25 +107,25 @@ namespace BackgroundServices
                 // The key indexes the marker array directly, so it must be below the number of
                 // downloaded markers.
                 int key = DatabaseHelper.GetHpKey();
-                markersMarker a1= DatabaseHelper.hppetrolprices.marker[key];
+                markersMarker marker= DatabaseHelper.hppetrolprices.marker[key];
 
-                toastTitle = "HP Petrol Prices " + a1.townname;
-                toastContent = "Petrol : " + a1.ms + " Diesel : " + a1.hsd;
+                toastTitle = "HP Petrol Prices " + marker.townname;
+                toastContent = "Petrol : " + marker.ms + " Diesel : " + marker.hsd;
 
             }
             else
             {
                 // Components are read back from the country entry, one step back for the state and
                 // two back for the city, which assumes that order in the geocoder's list.
-                Address add = new Address
+                Address address = new Address
                 {
-                    Country = tweets.Results[0].AddressComponents[pos].ShortName,
-                    State = tweets.Results[0].AddressComponents[pos - 1].ShortName,
-                    City = tweets.Results[0].AddressComponents[pos - 2].LongName,
+                    Country = geocodeResult.Results[0].AddressComponents[pos].ShortName,
+                    State = geocodeResult.Results[0].AddressComponents[pos - 1].ShortName,
+                    City = geocodeResult.Results[0].AddressComponents[pos - 2].LongName,
                 };
-                markersMarker a1 = DatabaseHelper.GetNearestDistance();
-                toastTitle = a1.townname + " / " + add.City;
-                toastContent = "Petrol : " + a1.ms + " Diesel : " + a1.hsd;
+                markersMarker marker = DatabaseHelper.GetNearestDistance();
+                toastTitle = marker.townname + " / " + address.City;
+                toastContent = "Petrol : " + marker.ms + " Diesel : " + marker.hsd;
 
 
             }
