@@ -62,18 +62,18 @@ namespace FuelLibrary
                 // request.
                 if (position != null)
                 {
-                    string res = position.Coordinate.Latitude.ToString() + "," + position.Coordinate.Longitude.ToString();
-                    string Url = "http://maps.googleapis.com/maps/api/geocode/json?latlng=" + res + "&sensor=true";
+                    string latLng = position.Coordinate.Latitude.ToString() + "," + position.Coordinate.Longitude.ToString();
+                    string Url = "http://maps.googleapis.com/maps/api/geocode/json?latlng=" + latLng + "&sensor=true";
                     using Windows.Web.Http.HttpClient httpClient = new Windows.Web.Http.HttpClient();
                     var Response = await httpClient.GetAsync(new Uri(Url));
                     string result = await Response.Content.ReadAsStringAsync();
-                    var g_Root = JsonConvert.DeserializeObject<RootObject>(result);
+                    var geocodeResult = JsonConvert.DeserializeObject<RootObject>(result);
                     int ind = 0;
                     // If the country code occurs more than once, the last match wins. An empty
                     // Results array throws and is swallowed below, leaving null.
-                    for (int i = 0; i < g_Root.Results[0].AddressComponents.Length; i++)
+                    for (int i = 0; i < geocodeResult.Results[0].AddressComponents.Length; i++)
                     {
-                        if (g_Root.Results[0].AddressComponents[i].ShortName == "IN")
+                        if (geocodeResult.Results[0].AddressComponents[i].ShortName == "IN")
                         {
                             ind = i;
                         }
@@ -85,9 +85,9 @@ namespace FuelLibrary
                     {                        
                             address = new Address()
                             {
-                                Country = g_Root.Results[0].AddressComponents[ind].ShortName,
-                                State = g_Root.Results[0].AddressComponents[ind - 1].ShortName,
-                                City = g_Root.Results[0].AddressComponents[ind - 2].LongName
+                                Country = geocodeResult.Results[0].AddressComponents[ind].ShortName,
+                                State = geocodeResult.Results[0].AddressComponents[ind - 1].ShortName,
+                                City = geocodeResult.Results[0].AddressComponents[ind - 2].LongName
                             };                       
                     }
                 }
@@ -146,8 +146,8 @@ namespace FuelLibrary
                 var request = WebRequest.Create(uri);
                 using var response = await request.GetResponseAsync();
                 using var stream = response.GetResponseStream();
-                ExcelReader read = new ExcelReader();
-                bppetrolprices = read.StartReadFile(stream);
+                ExcelReader excelReader = new ExcelReader();
+                bppetrolprices = excelReader.StartReadFile(stream);
             }
             catch { }
         }
@@ -182,14 +182,14 @@ namespace FuelLibrary
             // Earth radii in metres. The ellipsoid radius below is evaluated at lat1 only, so the
             // result is in metres.
             double c = 2 * Math.Atan2(Math.Sqrt(a), Math.Sqrt(1 - a));            
-            double rad = 6378135;
-            double b = 6356750;
-            double d = Math.Pow((rad * b), 2);
-            double e = Math.Pow(rad * Math.Cos(lat1 / 180 * Math.PI), 2) + Math.Pow(b * Math.Sin(lat1 / 180 * Math.PI), 2);
+            double equatorialRadius = 6378135;
+            double polarRadius = 6356750;
+            double d = Math.Pow((equatorialRadius * polarRadius), 2);
+            double e = Math.Pow(equatorialRadius * Math.Cos(lat1 / 180 * Math.PI), 2) + Math.Pow(polarRadius * Math.Sin(lat1 / 180 * Math.PI), 2);
             
 
-            // f equals rad*b/sqrt((rad*cosφ)^2+(b*sinφ)^2). At the equator (φ=0) this is b, so
-            // 6356750 m per radian of central angle.
+            // f equals R*r/sqrt((R*cosφ)^2+(r*sinφ)^2) for the equatorial radius R and the polar
+            // radius r. At the equator (φ=0) this is r, so 6356750 m per radian of central angle.
             double f = Math.Sqrt(d / e);
             return f * c;
         }
@@ -224,15 +224,15 @@ namespace FuelLibrary
         /// </summary>
         public static int GetHpKey()
         {
-            int i = 0;
+            int key = 0;
             for (int j = 0; j < hppetrolprices.marker.Length; j++)
             {
                 if (hppetrolprices.marker[j].townname == "Ahmedabad" || hppetrolprices.marker[j].towncode == 6000)
                 {                    
-                    i = j;
+                    key = j;
                 }
             }
-           return i;            
+           return key;            
         }
 
         /// <summary>
@@ -240,15 +240,15 @@ namespace FuelLibrary
         /// </summary>
         public static int GetBpKey()
         {
-            int i = 0;
+            int key = 0;
             for (int j = 0; j < bppetrolprices.Count; j++ )
             {
                 if (bppetrolprices[j].state_capital == "AHMEDABAD" || bppetrolprices[j].state == "Gujarat")
                 {
-                    i = j;
+                    key = j;
                 }
             }
-            return i;
+            return key;
         }
 
         /// <summary>
